@@ -19,7 +19,6 @@ namespace WinFormsLibrary.Lib
             _authTimer.Elapsed += ProcessAuthTimerAsync;
             _authTimer.Enabled = bIsEnabled;
             _authTimer.Interval = 300000;
-            _authTimer.Start();
         }
         private static System.Timers.Timer _authTimer = new System.Timers.Timer();
         private static int mRetryNum = 0;
