@@ -23,7 +23,7 @@ namespace CommonLibrary.Lib.Common.Extension
     public class HttpClientExtension : HttpClient
     {
         public HttpClientExtension(NetworkMode._NetworkType networkType)
-            : base(new HttpClientHandler { UseProxy = networkType == NetworkMode._NetworkType.Proxy, Proxy = System.Net.WebRequest.GetSystemWebProxy() })
+            : base(new HttpClientHandler { UseProxy = networkType == NetworkMode._NetworkType.Proxy })
         {
         }
     }

@@ -200,7 +200,7 @@ namespace WinFormsLibrary.Lib
                 string downloadPath = string.Empty;
                 string extractDir = string.Empty;
 
-                if (name == "Main" && ver != Setting.MainVersion)
+                if (name == "Main")
                 {
                     downloadPath = Path.Combine(Constant.MAIN_PROGRAM_DIR_FULL_PATH, MAIN_PROGRAM_ZIP_FILE_NAME);
                     extractDir = Constant.MAIN_PROGRAM_DIR_FULL_PATH;
