@@ -12,18 +12,18 @@ namespace Tests
         [Fact]
         public void LoginFormTellsAnEmptyFieldThenLogsInAndAwaitsTheAction()
         {
+            int loginsBefore = Helper.SERVER.Requests.Count(r => r == "login");
+            int loginsAfterEmpty = -1;
             JObject answer = Helper.OnUi(async () =>
             {
                 JObject data = null;
-                int loginsBefore = 0;
                 LoginForm form = new LoginForm(true, "example", false, async json => data = json);
                 form.Shown += (s, e) =>
                 {
                     Button loginButton = form.Controls.OfType<Button>().First();
                     Helper.Press("OK");
-                    loginsBefore = Helper.SERVER.Requests.Count(r => r == "login");
                     loginButton.PerformClick();
-                    Assert.Equal(loginsBefore, Helper.SERVER.Requests.Count(r => r == "login"));
+                    loginsAfterEmpty = Helper.SERVER.Requests.Count(r => r == "login");
                     TextBox[] textBoxes = form.Controls.OfType<TextBox>().ToArray();
                     textBoxes[0].Text = "login-user";
                     textBoxes[1].Text = "password";
@@ -32,6 +32,7 @@ namespace Tests
                 form.ShowDialog();
                 return data;
             });
+            Assert.Equal(loginsBefore, loginsAfterEmpty);
             Assert.True((bool)answer["isSuccessful"]);
             Assert.False((bool)answer["isAgree"]);
         }
