@@ -95,13 +95,14 @@ namespace Tests
 
             string html = Helper.OnUi(() =>
             {
-                WinFormsLibrary.Lib.Utility.Clipboard.SetHtml("<b>bold</b>");
+                WinFormsLibrary.Lib.Utility.Clipboard.SetHtml("<b>굵게 bold</b>");
                 return Task.FromResult((string)Clipboard.GetData(DataFormats.Html));
             });
+            byte[] bytes = Encoding.UTF8.GetBytes(html);
             int start = int.Parse(html.Substring(html.IndexOf("StartFragment:") + 14, 10));
             int end = int.Parse(html.Substring(html.IndexOf("EndFragment:") + 12, 10));
-            Assert.Equal("<b>bold</b>", html.Substring(start, end - start));
-            Assert.Equal(html.Length, int.Parse(html.Substring(html.IndexOf("EndHTML:") + 8, 10)));
+            Assert.Equal("<b>굵게 bold</b>", Encoding.UTF8.GetString(bytes, start, end - start));
+            Assert.Equal(bytes.Length, int.Parse(html.Substring(html.IndexOf("EndHTML:") + 8, 10)));
         }
 
         [Fact]

@@ -29,16 +29,16 @@ namespace WinFormsLibrary.Lib.Utility
                 ("Version:1.0\r\nStartHTML:aaaaaaaaaa\r\nEndHTML:bbbbbbbbbb\r\nStartFragment:cccccccccc\r\nEndFragment:dddddddddd\r\n").Length.ToString().PadLeft(10, '0'));
 
             htmlStr = htmlStr.Replace("bbbbbbbbbb",
-                htmlStr.Length.ToString().PadLeft(10, '0'));
+                System.Text.Encoding.UTF8.GetByteCount(htmlStr).ToString().PadLeft(10, '0'));
 
             htmlStr = htmlStr.Replace("cccccccccc",
                 ("Version:1.0\r\nStartHTML:aaaaaaaaaa\r\nEndHTML:bbbbbbbbbb\r\nStartFragment:cccccccccc\r\nEndFragment:dddddddddd\r\n<HTML><BODY>" +
                  "<!--StartFragment -->").Length.ToString().PadLeft(10, '0'));
 
             htmlStr = htmlStr.Replace("dddddddddd",
-                ("Version:1.0\r\nStartHTML:aaaaaaaaaa\r\nEndHTML:bbbbbbbbbb\r\nStartFragment:cccccccccc\r\nEndFragment:dddddddddd\r\n<HTML><BODY>" +
+                System.Text.Encoding.UTF8.GetByteCount("Version:1.0\r\nStartHTML:aaaaaaaaaa\r\nEndHTML:bbbbbbbbbb\r\nStartFragment:cccccccccc\r\nEndFragment:dddddddddd\r\n<HTML><BODY>" +
                  "<!--StartFragment -->" +
-                 html).Length.ToString().PadLeft(10, '0'));
+                 html).ToString().PadLeft(10, '0'));
 
             System.Windows.Forms.Clipboard.SetDataObject(new System.Windows.Forms.DataObject(System.Windows.Forms.DataFormats.Html, htmlStr), true);
         }

@@ -287,7 +287,11 @@ namespace WinFormsLibrary.NaverEdior2.Image
 			resCookieContainer = new CookieContainer();
 			resCookieContainer.Add(res.Cookies);
 			
-			string result = new StreamReader(res.GetResponseStream(), encoding).ReadToEnd();
+			string result;
+			using (res)
+			{
+				result = new StreamReader(res.GetResponseStream(), encoding).ReadToEnd();
+			}
 			req.Abort();
 
 			return result;
