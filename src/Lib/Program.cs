@@ -137,7 +137,7 @@ namespace WinFormsLibrary.Lib
                     ExitProgram();
                 }
                 string updaterFileFullPath = Path.Combine(Constant.UPDATE_DIR_FULL_PATH, updaterName + ".exe");
-                LOGGER.Debug($"updaterFileFullPath: " + updaterFileFullPath);
+                LOGGER.Debug("updaterFileFullPath: " + updaterFileFullPath);
                 ExecuteAsAdmin(updaterFileFullPath);
                 ExitProgram();
             }
@@ -216,8 +216,7 @@ namespace WinFormsLibrary.Lib
                 }
                 if (!string.IsNullOrEmpty(downloadUri) && name != "Updater")
                 {
-                    UpdateInfo info1 = new UpdateInfo(downloadUri, downloadPath, extractDir);
-                    updateInfos.Add(info1);
+                    updateInfos.Add(new UpdateInfo(downloadUri, downloadPath, extractDir));
                 }
             }
             Application.Run(new UpdateForm(
