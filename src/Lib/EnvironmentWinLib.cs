@@ -13,7 +13,7 @@ namespace WinFormsLibrary.Lib
 {
     public static class EnvironmentWinLib
     {
-        #region From
+        #region Form
         //폼 위치, 사이즈 고정
         public static void InitForm(Form form)
         {
